@@ -68,8 +68,9 @@ namespace KNmSitraBD
         #region Midas.IAppServerImplementation
 
         /// <summary>
-        /// Dropped and timed-out calls get one reconnect and one retry. An exception on the retry
-        /// is not wrapped and reaches the COM caller as it is.
+        /// Dropped calls get one reconnect and one retry. An exception on the retry is not wrapped
+        /// and reaches the COM caller as it is. A timed-out call reconnects but is not sent again,
+        /// because the server may already have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -91,11 +92,10 @@ namespace KNmSitraBD
                 resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return resultado ?? DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException t)
             {
                 InicializaServer();
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return resultado ?? DBNull.Value;
+                throw new COMException(t.GetType().FullName + Message);
             }
             catch (Exception t)
             {
@@ -504,9 +504,10 @@ namespace KNmSitraBD
         }
 
         /// <summary>
-        /// Only this method in IKNmSitra reconnects and retries once after a drop or timeout. The
-        /// input is cast again inside each handler because the try-block variables are out of scope
-        /// there.
+        /// Only this method in IKNmSitra reconnects and retries once after a drop. After a timeout
+        /// it reconnects but does not send the statement again, because the server may already have
+        /// run it. The input is cast again inside the handler because the try-block variables are
+        /// out of scope there.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -531,14 +532,10 @@ namespace KNmSitraBD
                 pDataOUT = pNewDataOUT;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exception)
             {
                 InicializaServer();
-                object[] pNewDataIN = (object[])pDataIN;
-                object[] pNewDataOUT;
-                int retorno = com.EjecutarSQL(pNewDataIN, out pNewDataOUT, out pStError);
-                pDataOUT = pNewDataOUT;
-                return retorno;
+                throw new COMException(exception.GetType().FullName + "  " + Message);
             }
             catch (Exception exception)
             {

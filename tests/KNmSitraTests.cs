@@ -1,10 +1,13 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KNmSitraBD;
+using KNmSitraBD.ServiceReference;
 using KNmSitraWCF;
 using Xunit;
 
@@ -202,15 +205,64 @@ public class KNmSitraTests : IDisposable
         string provider = ApplyUpdates("fila 1");
         var firstSession = KNmSitraWCFService.LastLogin;
         RestartHost();
+        // Mono reports the restart as a timeout: KNmSitra logs in again but does not resend the statement.
+        Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+            Assert.Throws<COMException>(() => Client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
+        Assert.NotSame(firstSession, KNmSitraWCFService.LastLogin);
         Assert.Equal(0, Client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
         Assert.Equal(new object[] { "ana", "SELECT 1" }, dataOut);
-        Assert.NotSame(firstSession, KNmSitraWCFService.LastLogin);
         RestartHost();
         object parameters = "";
         Assert.Equal("fila 1", Encoding.UTF8.GetString((byte[])AppServer.AS_GetRecords(provider, -1, out count, 0, "", ref parameters, ref ownerData)));
         RestartHost();
         Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
             Assert.Throws<COMException>(() => Client.Generic(new object[] { "a" }, out dataOut)).Message);
+    }
+
+    /// <summary>The stand-in, answering updates and SQL only after the client has stopped waiting.</summary>
+    public class SlowService : KNmSitraWCFService, IKNmSitraWCF
+    {
+        public static int Calls;
+
+        public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            Thread.Sleep(1000);
+            Interlocked.Increment(ref Calls);
+            return base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+        }
+
+        public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Thread.Sleep(1000);
+            Interlocked.Increment(ref Calls);
+            return base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+        }
+    }
+
+    /// <summary>Makes KNmSitra's current channel wait 300 ms for an answer.</summary>
+    void ShortenTimeout()
+    {
+        var channel = (IContextChannel)typeof(KNmSitra).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sitra);
+        channel.OperationTimeout = TimeSpan.FromMilliseconds(300);
+    }
+
+    [Fact]
+    public void UpdatesAndSQLThatTimeOutAreNotSentAgain()
+    {
+        host.Close();
+        host = new ServiceHost(typeof(SlowService));
+        host.AddServiceEndpoint(typeof(IKNmSitraWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + address + "/" + Service);
+        host.Open();
+        Client.Set_Appserver(address, Service);
+        Login();
+        ShortenTimeout();
+        Assert.Equal("System.TimeoutExceptionEl tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+            Assert.Throws<COMException>(() => AppServer.AS_ApplyUpdates("Empleados", new byte[] { 1 }, 0, out count, ref ownerData)).Message);
+        ShortenTimeout();
+        Assert.Equal("System.TimeoutException  El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+            Assert.Throws<COMException>(() => Client.EjecutarSQL(new object[] { "UPDATE Empleados SET activo = 0" }, out dataOut, out error)).Message);
+        Thread.Sleep(1500);
+        Assert.Equal(2, SlowService.Calls);
     }
 
     [Fact]
