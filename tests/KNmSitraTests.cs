@@ -250,9 +250,7 @@ public class KNmSitraTests : IDisposable
     public void UpdatesAndSQLThatTimeOutAreNotSentAgain()
     {
         host.Close();
-        host = new ServiceHost(typeof(SlowService));
-        host.AddServiceEndpoint(typeof(IKNmSitraWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + address + "/" + Service);
-        host.Open();
+        host = KNmSitraWCFService.Start(address, Service, typeof(SlowService));
         Client.Set_Appserver(address, Service);
         Login();
         ShortenTimeout();

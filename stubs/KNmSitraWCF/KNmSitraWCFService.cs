@@ -29,9 +29,10 @@ namespace KNmSitraWCF
             host.Close();
         }
 
-        public static ServiceHost Start(string valueA, string valueB)
+        /// <summary>Hosts this service, or the subclass given, on net.tcp://valueA/valueB.</summary>
+        public static ServiceHost Start(string valueA, string valueB, Type service = null)
         {
-            var host = new ServiceHost(typeof(KNmSitraWCFService));
+            var host = new ServiceHost(service ?? typeof(KNmSitraWCFService));
             host.AddServiceEndpoint(typeof(IKNmSitraWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + "/" + valueB);
             host.Open();
             return host;
