@@ -61,7 +61,7 @@ namespace KNmSitraBD
             g_valueB = valueB;
             // Replaces the channel without closing the old one, so the earlier session is left to
             // the service to expire.
-            com = new ServiceWrapper<KNmSitraBD.ServiceReference.IKNmSitraWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmSitraWCF>(valueA, valueB).Channel;
         }
         #endregion
 
@@ -112,10 +112,10 @@ namespace KNmSitraBD
             // array.
             if (CommandText == null)
                 CommandText = "";
-            if (Params is System.DBNull)
+            if (Params is DBNull)
                 Params = "";
             object[] pNewParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 pNewParams = (object[])Params;
             else
             {
