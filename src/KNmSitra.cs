@@ -74,13 +74,11 @@ namespace KNmSitraBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object resultado;
             try
             {
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull so the COM caller gets an empty variant rather than
                 // a null reference.
-                return resultado ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException t)
             {
@@ -89,8 +87,7 @@ namespace KNmSitraBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return resultado ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (TimeoutException t)
             {
@@ -457,8 +454,7 @@ namespace KNmSitraBD
             try
             {
                 object[] pNewDataIN = (object[])pDataIN;
-                int iResultado = com.GenerarRMT(pNewDataIN);
-                return iResultado;
+                return com.GenerarRMT(pNewDataIN);
             }
             catch (FaultException e)
             {
