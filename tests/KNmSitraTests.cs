@@ -56,10 +56,10 @@ public class KNmSitraTests : IDisposable
         return provider;
     }
 
-    void RestartHost()
+    void RestartHost(Type service = null)
     {
         host.Close();
-        host = KNmSitraWCFService.Start(address, Service);
+        host = KNmSitraWCFService.Start(address, Service, service);
     }
 
     [Fact]
@@ -249,8 +249,7 @@ public class KNmSitraTests : IDisposable
     [Fact]
     public void UpdatesAndSQLThatTimeOutAreNotSentAgain()
     {
-        host.Close();
-        host = KNmSitraWCFService.Start(address, Service, typeof(SlowService));
+        RestartHost(typeof(SlowService));
         Client.Set_Appserver(address, Service);
         Login();
         ShortenTimeout();
